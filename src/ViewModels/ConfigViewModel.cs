@@ -6,6 +6,8 @@ using System.Diagnostics;
 using System.Timers;
 using System.Windows;
 
+using CommunityToolkit.Mvvm.Input;
+
 using Manager.Models;
 
 using Mediator = Manager.Operations.Mediator;
@@ -18,6 +20,7 @@ namespace Manager.ViewModels
     /// </summary>
     public partial class ConfigViewModel : ViewModelBase
     {
+        [RelayCommand]
         void LoadGeneralRegisters()
         {
             Trace.WriteLine("LoadGeneralRegisters");
@@ -62,6 +65,7 @@ namespace Manager.ViewModels
         /// <summary>
         /// Writes the application and device names to the probe and reads them back
         /// </summary>
+        [RelayCommand]
         void SaveGeneralRegisters()
         {
             byte[] data = new byte[20];
@@ -143,6 +147,7 @@ namespace Manager.ViewModels
             LoadGeneralRegisters();
         }
 
+        [RelayCommand]
         void LoadModbusRegisters()
         {
             Trace.WriteLine("User Interaction - LoadModbusRegisters");
@@ -184,6 +189,7 @@ namespace Manager.ViewModels
             ConfigViewModelUpdateGUI(null);
         }
 
+        [RelayCommand]
         void SaveModbusRegisters()
         {
             int data = 0;

@@ -3,7 +3,7 @@ using OxyPlot.Axes;
 using OxyPlot.Series;
 using System.Windows;
 using System.Windows.Controls;
-using Manager.ViewModel;
+using Manager.ViewModels;
 
 namespace Manager.Views
 {

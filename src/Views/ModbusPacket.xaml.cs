@@ -1,4 +1,4 @@
-using Manager.ViewModel;
+using Manager.ViewModels;
 using System.Windows;
 
 namespace Manager.Views

@@ -1,0 +1,8 @@
+namespace Manager.Models
+{
+    public enum RegisterAccess
+    {
+        User,
+        Admin,
+    }
+}
