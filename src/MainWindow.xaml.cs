@@ -22,6 +22,7 @@ namespace Manager
             InitializeComponent();
             Mediator.Register("LogError", LogError);
             var probe = new MainProbe();
+            DataContext = new CommsViewModel(probe);
             _config = new ConfigViewModel(probe);
         }
 
