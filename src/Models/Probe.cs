@@ -16,6 +16,6 @@ namespace Manager.Models
     {
         public static bool MsgRxd { get; set; }
         public static ProbeError ActiveError { get; set; }
-        public static RegisterAccess Access { get; set; } = RegisterAccess.User;
+        public static RegisterAccess Access { get; set; }
     }
 }

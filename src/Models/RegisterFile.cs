@@ -16,12 +16,7 @@ namespace Manager.Models
             foreach (var line in File.ReadLines(path).Skip(1))
             {
                 var cells = line.Split(',');
-                _registers[cells[0]] = new ModbusRegisterInfo
-                {
-                    Name = cells[0],
-                    Address = ushort.Parse(cells[1]),
-                    Count = ushort.Parse(cells[2]),
-                };
+                _registers[cells[0]] = new ModbusRegisterInfo { Address = ushort.Parse(cells[1]), Count = ushort.Parse(cells[2]) };
             }
         }
 

@@ -8,20 +8,11 @@ namespace Manager.Operations
     /// </summary>
     public static class Mediator
     {
-        private static readonly Dictionary<string, List<Action<object>>> _subscribers = new Dictionary<string, List<Action<object>>>();
+        private static readonly Dictionary<string, Action<object>> _subscribers = new Dictionary<string, Action<object>>();
 
-        public static void Register(string token, Action<object> callback)
-        {
-            if (!_subscribers.TryGetValue(token, out var callbacks))
-                _subscribers[token] = callbacks = new List<Action<object>>();
-            callbacks.Add(callback);
-        }
+        public static void Register(string token, Action<object> callback) =>
+            _subscribers[token] = _subscribers.GetValueOrDefault(token) + callback;
 
-        public static void Publish(string token, object args)
-        {
-            if (_subscribers.TryGetValue(token, out var callbacks))
-                foreach (var callback in callbacks)
-                    callback(args);
-        }
+        public static void Publish(string token, object args) => _subscribers.GetValueOrDefault(token)?.Invoke(args);
     }
 }

@@ -17,15 +17,10 @@ namespace Manager.ViewModels
     /// </summary>
     public partial class CommsViewModel : ViewModelBase
     {
-        private readonly MainProbe _probe;
-
         public SerialPort Port { get; } = new SerialPort { ReadTimeout = 1000 };
 
-        [ObservableProperty]
-        private byte serverAddress = 1;
-
-        [ObservableProperty]
-        private string deviceName = "";
+        [ObservableProperty] private byte serverAddress = 1;
+        [ObservableProperty] private string deviceName = "";
 
         public RegisterAccess[] AccessLevels { get; } = Enum.GetValues<RegisterAccess>();
 
@@ -37,11 +32,10 @@ namespace Manager.ViewModels
 
         public CommsViewModel(MainProbe probe)
         {
-            _probe = probe;
             Mediator.Register("ModbusCommsTx", ModbusCommsTx);
             Mediator.Register("ForceDisconnect", obj => Port.Close());
             Mediator.Register("CommsViewModelUpdateGUI", obj => DeviceName =
-                ConfigViewModel.BytesToName(_probe.Files[Language.Unit].GetModbusRegisterInfo("Device_Name").Data) ?? DeviceName);
+                ConfigViewModel.BytesToName(probe.Files[Language.Unit].GetModbusRegisterInfo("Device_Name").Data));
         }
 
         [RelayCommand]
@@ -68,8 +62,7 @@ namespace Manager.ViewModels
         void Disconnect() => Port.Close();
 
         /// <summary>
-        /// Sends one RTU frame for a read or a write of the register, waits for the reply and sets
-        /// Probe.MsgRxd and Probe.ActiveError from it. A read's data is stored on the register.
+        /// One RTU transaction: a read stores the data on the register. Sets Probe.MsgRxd and Probe.ActiveError.
         /// </summary>
         void ModbusCommsTx(object obj)
         {
@@ -102,7 +95,7 @@ namespace Manager.ViewModels
                 Port.DiscardInBuffer();
                 Port.Write(frame.ToArray(), 0, frame.Count);
                 Receive(reply, 3);
-                // An exception reply ends after its code, a read's after its data, a write's after start and count
+                // An exception reply ends after its code, a read's after its data, a write's after its count
                 Receive(reply, (reply[1] & 0x80) != 0 ? 2 : payload == null ? reply[2] + 2 : 5);
             }
             catch (TimeoutException)

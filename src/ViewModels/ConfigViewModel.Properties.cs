@@ -18,26 +18,13 @@ namespace Manager.ViewModels
     {
         private readonly MainProbe _probe;
 
-        [ObservableProperty]
-        private string appName = "";
-
-        [ObservableProperty]
-        private string deviceName = "";
-
-        [ObservableProperty]
-        private string selectedBaudRate;
-
-        [ObservableProperty]
-        private string selectedStopBit;
-
-        [ObservableProperty]
-        private string selectedDataBits;
-
-        [ObservableProperty]
-        private string selectedParity;
-
-        [ObservableProperty]
-        private string selectedModbusAddress;
+        [ObservableProperty] private string appName = "";
+        [ObservableProperty] private string deviceName = "";
+        [ObservableProperty] private string selectedBaudRate;
+        [ObservableProperty] private string selectedStopBit;
+        [ObservableProperty] private string selectedDataBits;
+        [ObservableProperty] private string selectedParity;
+        [ObservableProperty] private string selectedModbusAddress;
 
         public List<string> BaudRates { get; } = new List<string> { "9600", "19200", "38400", "57600", "115200" };
         public List<string> StopBits { get; } = new List<string> { "1", "2" };
@@ -52,8 +39,8 @@ namespace Manager.ViewModels
         public static int GetParameterIndex(List<string> list, string value) => list.IndexOf(value);
 
         /// <summary>
-        /// Fills the fields from the bytes last read, undoing what the saves do. A register never
-        /// read, or a value outside its list, leaves its field as it is.
+        /// Fills the fields from the bytes last read, undoing the saves. A register never read, or a
+        /// value outside its list, leaves its field as it is.
         /// </summary>
         public void ConfigViewModelUpdateGUI(object obj)
         {
@@ -70,9 +57,7 @@ namespace Manager.ViewModels
                 SelectedModbusAddress = BinaryPrimitives.ReadInt16BigEndian(address).ToString();
         }
 
-        /// <summary>
-        /// Swaps the two bytes of each word back and drops the trailing zeros; null if never read.
-        /// </summary>
+        // Swaps the two bytes of each word back and drops the trailing zeros; null if never read
         public static string BytesToName(byte[] data)
         {
             if (data == null)

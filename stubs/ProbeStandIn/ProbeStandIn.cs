@@ -48,12 +48,7 @@ namespace ProbeStandIn
                 // Address, function, start and count, then a write's byte count, values and CRC, or a read's CRC
                 var frame = Receive(7);
                 frame.AddRange(Receive(frame[1] == 0x10 ? frame[6] + 2 : 1));
-                if (Crc(frame) != 0)
-                {
-                    _port.DiscardInBuffer();        // Out of step: start again at the next request
-                    continue;
-                }
-                if (frame[0] != _address)
+                if (Crc(frame) != 0 || frame[0] != _address)
                     continue;
 
                 int start = frame[2] << 8 | frame[3], count = frame[4] << 8 | frame[5];
