@@ -12,7 +12,7 @@ using Language = Manager.Resources.Languages.Language;
 namespace Manager.ViewModels
 {
     /// <summary>
-    /// The probe's names and Modbus settings as the Settings window shows them, and its commands.
+    /// The probe's names and Modbus settings as the Settings window shows them.
     /// </summary>
     public partial class ConfigViewModel
     {
