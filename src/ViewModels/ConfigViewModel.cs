@@ -271,9 +271,9 @@ namespace Manager.ViewModels
                         break;
 
                     case "Modbus_Server_Address":
-                        // Int16.Parse throws on empty or non-numeric text and on values outside
-                        // -32768..32767. That throw ends the save before the reboot is sent.
-                        data = Int16.Parse(SelectedModbusAddress);
+                        // Empty or non-numeric text, or a value outside -32768..32767, gives -1,
+                        // which skips this register as the lists above do; the reboot is still sent.
+                        data = Int16.TryParse(SelectedModbusAddress, out short address) ? address : -1;
                         if (data == -1)
                             continue;
                         break;

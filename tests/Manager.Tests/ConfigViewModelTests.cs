@@ -102,6 +102,18 @@ namespace Manager.Tests
         }
 
         [Fact]
+        public void SaveModbusSettingsWithNoServerAddressSkipsItAndStillReboots()
+        {
+            comms.Access = RegisterAccess.Admin;
+            config.SelectedModbusAddress = "";
+            registers[Address("Configuration", "Reboot_Product")] = 0;
+
+            config.SaveModbusRegistersCommand.Execute(null);
+
+            Assert.Equal(1, registers[Address("Configuration", "Reboot_Product")]);
+        }
+
+        [Fact]
         public void SavesBelowAdminPopUpAnErrorAndSendNothing()
         {
             comms.Access = RegisterAccess.User;
