@@ -121,16 +121,16 @@ namespace Manager.ViewModels
                 // The copy to shorts, reversing the shorts, copying back and reversing the bytes
                 // together swap the two bytes of each word while keeping word order. On a
                 // little-endian host, bytes A B C D become B A D C.
-                short[] intArray = new short[data.Length / 2];
+                short[] shortArray = new short[data.Length / 2];
 
                 // converting byte array to short array elements  
-                Buffer.BlockCopy(data, 0, intArray, 0, data.Length);
+                Buffer.BlockCopy(data, 0, shortArray, 0, data.Length);
 
                 // Array.Reverse() method  
-                Array.Reverse(intArray);
+                Array.Reverse(shortArray);
 
                 // Converting short array to byte array elements  
-                Buffer.BlockCopy(intArray, 0, data, 0, data.Length);
+                Buffer.BlockCopy(shortArray, 0, data, 0, data.Length);
                 Array.Reverse(data);
 
                 Trace.WriteLine($"{reg} - {data}");
