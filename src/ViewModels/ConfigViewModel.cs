@@ -193,7 +193,7 @@ namespace Manager.ViewModels
         void SaveModbusRegisters()
         {
             int data = 0;
-            var param = new Dictionary<string, dynamic>();
+            Dictionary<string, dynamic> param;
 
             // Writing needs admin access. Without it nothing is written, including the reboot.
             if (Probe.Access < RegisterAccess.Admin)
@@ -277,11 +277,10 @@ namespace Manager.ViewModels
                         if (data == -1)
                             continue;
                         break;
-                };
+                }
 
-                // The value goes through Int16.Parse again, so anything above 32767 throws here.
-                // The result is sent high byte first, so 9 is sent as 00 09.
-                code = BitConverter.GetBytes(Int16.Parse(data.ToString()));
+                // The value is sent high byte first, so 9 is sent as 00 09.
+                code = BitConverter.GetBytes((short)data);
                 Array.Reverse(code);
 
                 Trace.WriteLine($"{reg} - {data}");
